@@ -1,0 +1,2 @@
+#include "safety.h"
+void board_init(void);

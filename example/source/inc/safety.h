@@ -1,0 +1,2 @@
+/** @defgroup SAFETY CLASS_B safety routines */
+void safety_check(void);

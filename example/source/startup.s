@@ -1,0 +1,4 @@
+#include "board.h"
+    .global reset
+reset:
+    b main
