@@ -19,7 +19,7 @@ namespace Regenerate
         public void ProcessFile(string full_path, string[] all_headers)
         {
             string ObjFile;
-            ObjFile = full_path.Substring(full_path.LastIndexOf('\\') + 1);
+            ObjFile = full_path.Substring(full_path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             ObjFile = ObjFile.Substring(0, ObjFile.LastIndexOf('.'));
             ObjFile += ".obj";
             this.FullPath = full_path;

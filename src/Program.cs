@@ -27,15 +27,15 @@ namespace Regenerate
                 Console.WriteLine("PathBuilder requires to be located under \\tools\\Utilities  folder !!!");
             }
 
-            File = File.Substring(0, File.LastIndexOf('\\'));
-            File = File.Substring(0, File.LastIndexOf('\\'));
+            File = File.Substring(0, File.LastIndexOf(Path.DirectorySeparatorChar));
+            File = File.Substring(0, File.LastIndexOf(Path.DirectorySeparatorChar));
 
-            string All_Template = File + "\\makefile_template.dat";
-            string FinalFile = File + "\\source\\source_makefile";
-            string SourceLnt = File + "\\source\\Sources.lnt";
+            string All_Template = Path.Combine(File, "makefile_template.dat");
+            string FinalFile = Path.Combine(File, "source", "source_makefile");
+            string SourceLnt = Path.Combine(File, "source", "Sources.lnt");
             string root = File;
 
-            File += "\\source";
+            File = Path.Combine(File, "source");
             
             Console.WriteLine("Getting .C Files!!");
             string[] files1 = Directory.GetFiles(File, "*.c", SearchOption.AllDirectories);
@@ -55,12 +55,12 @@ namespace Regenerate
             Console.WriteLine("");
             Console.WriteLine("Processing Class B Files!!");
 
-            string ClassBSignatureFile = File + "\\ClassB_Signature.h";
-            string SignatureTempFile = File + "\\ClassB_Signature.txt";
+            string ClassBSignatureFile = Path.Combine(File, "ClassB_Signature.h");
+            string SignatureTempFile = Path.Combine(File, "ClassB_Signature.txt");
 
             // This settings file always leads the list, so changing it changes the overall
             // signature even though it is not scanned for the marker.
-            ClassB_Files.Add(root + "\\project_specific_settings");
+            ClassB_Files.Add(Path.Combine(root, "project_specific_settings"));
             ClassBFiles cbf = new ClassBFiles();
             foreach (string Filename in files1)
             {
@@ -111,7 +111,7 @@ namespace Regenerate
                 FileStream fileCheckStream = System.IO.File.OpenRead(fileName);
                 // Each line holds the upper-case hex digest and the bare file name, e.g. "//
                 // SHA256: 9F86...0A08 main.c".
-                string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf('\\') + 1);
+                string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 Console.WriteLine(SHA256Word);
                 classb_temp.WriteLine(SHA256Word);
             }
@@ -141,7 +141,7 @@ namespace Regenerate
             {
                 string fileName = ClassBFile;
                 FileStream fileCheckStream = System.IO.File.OpenRead(fileName);
-                string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf('\\') + 1);
+                string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 classb_file.WriteLine(SHA256Word);
             }
 
