@@ -67,17 +67,18 @@ namespace Regenerate
                     }
                 }
             }
+            sr.Close();
         }
 
         /// <summary>
-        /// Returns the first header path that contains the name as a substring, or an empty string
-        /// when none does; "io.h" also matches "gpio.h".
+        /// Returns the first header path that ends in the name after a folder separator, or an
+        /// empty string when none does; "io.h" does not match "gpio.h".
         /// </summary>
         public string GetFullHeaderPath(string header, string [] Fullpathlist)
         {
             string retVal = "";
             string [] filtered;
-            filtered = Array.FindAll(Fullpathlist, s=> s.Contains(header) );
+            filtered = Array.FindAll(Fullpathlist, s=> s.EndsWith(Path.DirectorySeparatorChar + header, StringComparison.Ordinal) );
             if(filtered != null)
                 if(filtered.Length > 0 ) retVal = filtered[0];
             return retVal;

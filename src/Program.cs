@@ -114,6 +114,7 @@ namespace Regenerate
                 string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 Console.WriteLine(SHA256Word);
                 classb_temp.WriteLine(SHA256Word);
+                fileCheckStream.Close();
             }
             classb_temp.Close();
 
@@ -143,6 +144,7 @@ namespace Regenerate
                 FileStream fileCheckStream = System.IO.File.OpenRead(fileName);
                 string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 classb_file.WriteLine(SHA256Word);
+                fileCheckStream.Close();
             }
 
             Console.WriteLine("Reading back");

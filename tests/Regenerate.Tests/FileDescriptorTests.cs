@@ -16,7 +16,7 @@ namespace Regenerate.Tests
             {
                 foreach (var f in files)
                     File.WriteAllText(Path.Combine(dir, f.name), f.text);
-                string[] headers = Directory.GetFiles(dir, "*.h");
+                string[] headers = Directory.GetFiles(dir, "*.h").OrderBy(h => h, StringComparer.Ordinal).ToArray();
                 FileDescriptor fd = new FileDescriptor();
                 fd.ProcessFile(Path.Combine(dir, files[0].name), headers);
                 return fd.Includes.Select(i => Path.GetFileName(i.FullPath)).ToArray();
@@ -44,6 +44,17 @@ namespace Regenerate.Tests
                 ("plain.c", "#include <stdio.h>\n#include \"gamma.h\"\n"),
                 ("gamma.h", "int g;\n"));
             Assert.Equal(new[] { "gamma.h" }, found);
+        }
+
+        [Fact]
+        public void IncludeTakesTheHeaderOfThatNameNotOneEndingInIt()
+        {
+            // gpio.h is listed before io.h.
+            string[] found = Includes(
+                ("pins.c", "#include \"io.h\"\n"),
+                ("gpio.h", "int p;\n"),
+                ("io.h", "int i;\n"));
+            Assert.Equal(new[] { "io.h" }, found);
         }
     }
 }
