@@ -38,16 +38,16 @@ namespace Regenerate
             File = Path.Combine(File, "source");
             
             Console.WriteLine("Getting .C Files!!");
-            string[] files1 = Directory.GetFiles(File, "*.c", SearchOption.AllDirectories);
+            string[] CFiles = Directory.GetFiles(File, "*.c", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .S Files!!");
-            string[] files2 = Directory.GetFiles(File, "*.s", SearchOption.AllDirectories);
+            string[] SFiles = Directory.GetFiles(File, "*.s", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .S37 Files!!");
-            string[] files4 = Directory.GetFiles(File, "*.s37", SearchOption.AllDirectories);
+            string[] S37Files = Directory.GetFiles(File, "*.s37", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .ASM Files!!");
-            string[] files5 = Directory.GetFiles(File, "*.asm", SearchOption.AllDirectories);
+            string[] AsmFiles = Directory.GetFiles(File, "*.asm", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .h Files!!");
             string[] Headers = Directory.GetFiles(File, "*.h", SearchOption.AllDirectories);
@@ -62,7 +62,7 @@ namespace Regenerate
             // signature even though it is not scanned for the marker.
             ClassB_Files.Add(Path.Combine(root, "project_specific_settings"));
             ClassBFiles cbf = new ClassBFiles();
-            foreach (string Filename in files1)
+            foreach (string Filename in CFiles)
             {
                 string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
@@ -77,21 +77,21 @@ namespace Regenerate
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in files2)
+            foreach (string Filename in SFiles)
             {
                 string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in files4)
+            foreach (string Filename in S37Files)
             {
                 string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in files5)
+            foreach (string Filename in AsmFiles)
             {
                 string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
@@ -174,7 +174,7 @@ namespace Regenerate
             List<FileDescriptor> descs = new List<FileDescriptor>();
 
             Console.WriteLine("Processing .C Files!!");
-            foreach (string FileName in files1)
+            foreach (string FileName in CFiles)
             {
                 string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
@@ -183,7 +183,7 @@ namespace Regenerate
             }
 
             Console.WriteLine("Processing .S Files!!");
-            foreach (string FileName in files2)
+            foreach (string FileName in SFiles)
             {
                 string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
@@ -192,7 +192,7 @@ namespace Regenerate
             }
 
             Console.WriteLine("Processing .S37 Files!!");
-            foreach (string FileName in files4)
+            foreach (string FileName in S37Files)
             {
                 string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
@@ -201,7 +201,7 @@ namespace Regenerate
             }
 
             Console.WriteLine("Processing .ASM Files!!");
-            foreach (string FileName in files5)
+            foreach (string FileName in AsmFiles)
             {
                 string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
@@ -218,7 +218,7 @@ namespace Regenerate
             }
             StreamWriter sw_sources = new StreamWriter(SourceLnt);
             // Only .c files go to lint; assembly sources are left out.
-            foreach (string Filename in files1)
+            foreach (string Filename in CFiles)
             {
                 string fileName = Filename;
                 sw_sources.WriteLine(fileName);
