@@ -19,44 +19,44 @@ namespace Regenerate
             List<string> ClassB_Files = new List<string>();
 
             Console.WriteLine("Makefile Builder version " + Assembly.GetExecutingAssembly().GetName().Version.ToString());
-            string File;
-            File = Directory.GetCurrentDirectory();
+            string Folder;
+            Folder = Directory.GetCurrentDirectory();
             // Only warns; the path trimming below still runs, so another working directory reads
             // and writes files elsewhere.
-            if (!File.EndsWith("Utilities")) {
+            if (!Folder.EndsWith("Utilities")) {
                 Console.WriteLine("PathBuilder requires to be located under \\tools\\Utilities  folder !!!");
             }
 
-            File = File.Substring(0, File.LastIndexOf(Path.DirectorySeparatorChar));
-            File = File.Substring(0, File.LastIndexOf(Path.DirectorySeparatorChar));
+            Folder = Folder.Substring(0, Folder.LastIndexOf(Path.DirectorySeparatorChar));
+            Folder = Folder.Substring(0, Folder.LastIndexOf(Path.DirectorySeparatorChar));
 
-            string All_Template = Path.Combine(File, "makefile_template.dat");
-            string FinalFile = Path.Combine(File, "source", "source_makefile");
-            string SourceLnt = Path.Combine(File, "source", "Sources.lnt");
-            string root = File;
+            string All_Template = Path.Combine(Folder, "makefile_template.dat");
+            string FinalFile = Path.Combine(Folder, "source", "source_makefile");
+            string SourceLnt = Path.Combine(Folder, "source", "Sources.lnt");
+            string root = Folder;
 
-            File = Path.Combine(File, "source");
+            Folder = Path.Combine(Folder, "source");
             
             Console.WriteLine("Getting .C Files!!");
-            string[] CFiles = Directory.GetFiles(File, "*.c", SearchOption.AllDirectories);
+            string[] CFiles = Directory.GetFiles(Folder, "*.c", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .S Files!!");
-            string[] SFiles = Directory.GetFiles(File, "*.s", SearchOption.AllDirectories);
+            string[] SFiles = Directory.GetFiles(Folder, "*.s", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .S37 Files!!");
-            string[] S37Files = Directory.GetFiles(File, "*.s37", SearchOption.AllDirectories);
+            string[] S37Files = Directory.GetFiles(Folder, "*.s37", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .ASM Files!!");
-            string[] AsmFiles = Directory.GetFiles(File, "*.asm", SearchOption.AllDirectories);
+            string[] AsmFiles = Directory.GetFiles(Folder, "*.asm", SearchOption.AllDirectories);
 
             Console.WriteLine("Getting .h Files!!");
-            string[] Headers = Directory.GetFiles(File, "*.h", SearchOption.AllDirectories);
+            string[] Headers = Directory.GetFiles(Folder, "*.h", SearchOption.AllDirectories);
 
             Console.WriteLine("");
             Console.WriteLine("Processing Class B Files!!");
 
-            string ClassBSignatureFile = Path.Combine(File, "ClassB_Signature.h");
-            string SignatureTempFile = Path.Combine(File, "ClassB_Signature.txt");
+            string ClassBSignatureFile = Path.Combine(Folder, "ClassB_Signature.h");
+            string SignatureTempFile = Path.Combine(Folder, "ClassB_Signature.txt");
 
             // This settings file always leads the list, so changing it changes the overall
             // signature even though it is not scanned for the marker.
