@@ -62,38 +62,33 @@ namespace Regenerate
             // signature even though it is not scanned for the marker.
             ClassB_Files.Add(Path.Combine(root, "project_specific_settings"));
             ClassBFiles cbf = new ClassBFiles();
-            foreach (string Filename in CFiles)
+            foreach (string f_file in CFiles)
             {
-                string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
 
-            foreach (string Filename in Headers)
+            foreach (string f_file in Headers)
             {
-                string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in SFiles)
+            foreach (string f_file in SFiles)
             {
-                string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in S37Files)
+            foreach (string f_file in S37Files)
             {
-                string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
 
-            foreach (string Filename in AsmFiles)
+            foreach (string f_file in AsmFiles)
             {
-                string f_file = Filename;
                 if (cbf.IsThisFileClassB(f_file))
                     ClassB_Files.Add(f_file);
             }
@@ -105,9 +100,8 @@ namespace Regenerate
             // This writer must be closed before the temporary file is read back, or buffered lines
             // would be missing from the overall hash.
             StreamWriter classb_temp = new StreamWriter(SignatureTempFile);
-            foreach (string ClassBFile in ClassB_Files)
+            foreach (string fileName in ClassB_Files)
             {
-                string fileName = ClassBFile;
                 FileStream fileCheckStream = System.IO.File.OpenRead(fileName);
                 // Each line holds the upper-case hex digest and the bare file name, e.g. "//
                 // SHA256: 9F86...0A08 main.c".
@@ -138,9 +132,8 @@ namespace Regenerate
             // Hashes every file a second time to build the same lines for the header; a file
             // changed between the two passes would make the listed hashes disagree with the
             // signature.
-            foreach (string ClassBFile in ClassB_Files)
+            foreach (string fileName in ClassB_Files)
             {
-                string fileName = ClassBFile;
                 FileStream fileCheckStream = System.IO.File.OpenRead(fileName);
                 string SHA256Word = "//  SHA256: " + BitConverter.ToString(mySHA256.ComputeHash(fileCheckStream)).Replace("-", "") + " " + fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 classb_file.WriteLine(SHA256Word);
@@ -174,36 +167,32 @@ namespace Regenerate
             List<FileDescriptor> descs = new List<FileDescriptor>();
 
             Console.WriteLine("Processing .C Files!!");
-            foreach (string FileName in CFiles)
+            foreach (string fileName in CFiles)
             {
-                string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
                 new_file.ProcessFile(fileName, Headers);
                 descs.Add(new_file);
             }
 
             Console.WriteLine("Processing .S Files!!");
-            foreach (string FileName in SFiles)
+            foreach (string fileName in SFiles)
             {
-                string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
                 new_file.ProcessFile(fileName, Headers);
                 descs.Add(new_file);
             }
 
             Console.WriteLine("Processing .S37 Files!!");
-            foreach (string FileName in S37Files)
+            foreach (string fileName in S37Files)
             {
-                string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
                 new_file.ProcessFile(fileName, Headers);
                 descs.Add(new_file);
             }
 
             Console.WriteLine("Processing .ASM Files!!");
-            foreach (string FileName in AsmFiles)
+            foreach (string fileName in AsmFiles)
             {
-                string fileName = FileName;
                 FileDescriptor new_file = new FileDescriptor();
                 new_file.ProcessFile(fileName, Headers);
                 descs.Add(new_file);
@@ -218,9 +207,8 @@ namespace Regenerate
             }
             StreamWriter sw_sources = new StreamWriter(SourceLnt);
             // Only .c files go to lint; assembly sources are left out.
-            foreach (string Filename in CFiles)
+            foreach (string fileName in CFiles)
             {
-                string fileName = Filename;
                 sw_sources.WriteLine(fileName);
             }
             sw_sources.Close();
