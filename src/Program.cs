@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 namespace Regenerate
 {
     /// <summary>
-    /// Run from tools\\Utilities; the project root is taken as two folders above the working
+    /// Run from tools\Utilities; the project root is taken as two folders above the working
     /// directory.
     /// </summary>
     class Program
@@ -261,9 +261,9 @@ namespace Regenerate
             Console.WriteLine("Adding Dependencies!!");
             for (int i = 0; i < descs.Count; i++)
             {
-                foreach (string Connectione in descs[i].GetDescriptor())
+                foreach (string DependencyLine in descs[i].GetDescriptor())
                 {
-                    swfinal.WriteLine(Connectione);
+                    swfinal.WriteLine(DependencyLine);
                 }
                 // A blank line ends each dependency rule.
                 swfinal.WriteLine("  ");
